@@ -134,7 +134,7 @@ namespace OperatorsResolveCacheGenerator
         var op2 = (ISignOperator) symbol2.GetDeclaredElement();
         int betterOperator = IsBetterOperator(op1, symbol1.GetSubstitution(), op2, symbol2.GetSubstitution(), myArgumentTypes);
 
-        if (betterOperator != -1)
+        if (betterOperator != 0)
         {
           if (betterOperator == 1)
             return OrderValues.LEFT_BETTER; //first is better than second

@@ -2,9 +2,6 @@ using JetBrains.Application.BuildScript;
 using JetBrains.Application.BuildScript.Application.Plugin;
 using JetBrains.Application.BuildScript.BindingRedirects;
 using JetBrains.Application.BuildScript.Compile;
-using JetBrains.Application.BuildScript.Platform;
-using JetBrains.Application.BuildScript.Solution;
-using JetBrains.Application.BuildScript.Unity;
 using JetBrains.Build;
 
 namespace OperatorsResolveCacheGenerator.BuildScript

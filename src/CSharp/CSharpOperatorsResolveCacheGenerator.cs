@@ -7,7 +7,6 @@ using JetBrains.ReSharper.Psi.CSharp;
 using JetBrains.ReSharper.Psi.CSharp.ConstantValues;
 using JetBrains.ReSharper.Psi.CSharp.CSharp;
 using JetBrains.ReSharper.Psi.CSharp.Impl.Types;
-using JetBrains.ReSharper.Psi.CSharp.Resolve;
 using JetBrains.ReSharper.Psi.CSharp.Types;
 using JetBrains.ReSharper.Psi.CSharp.Util;
 using JetBrains.ReSharper.Psi.ExtensionsAPI.Resolve;

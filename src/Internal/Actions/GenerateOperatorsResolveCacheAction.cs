@@ -31,7 +31,7 @@ namespace OperatorsResolveCacheGenerator.Internal.Actions
       // handler for that extension.
       var path = FileSystemDefinition.CreateTemporaryFile(null, ".txt");
       cSharpOperatorsResolveCacheGenerator.GenerateFile(path);
-      System.Diagnostics.Process.Start(path.FullPath);
+      System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(path.FullPath) { UseShellExecute = true });
     }
   }
 }
