@@ -51,10 +51,8 @@ namespace JetBrains.Application.UI.Actions
   {
     public ActionAttribute(string text)
     {
-      Text = text;
     }
 
-    public string Text { get; }
     public int Id { get; set; }
   }
 }
