@@ -39,28 +39,34 @@ namespace OperatorsResolveCacheGenerator
           {
               solutionManager = Shell.Instance.GetComponent<SolutionManagerImpl>();
               solution = solutionManager.CreateSolution(SolutionLocation.CreateBySolutionFilePath(FileSystemPath.Parse(@"C:\XXX\test.sln").ToVirtualFileSystemPath()));
-              var platformManager = Shell.Instance.GetComponent<PlatformManager>();
-              // NotNull throws if no .NET Framework compile platform is available.
-              var targetFrameworkId = platformManager.GetHighestNetFrameworkCompilePlatform().NotNull().TargetFrameworkId;
+              try
+              {
+                  var platformManager = Shell.Instance.GetComponent<PlatformManager>();
+                  // NotNull throws if no .NET Framework compile platform is available.
+                  var targetFrameworkId = platformManager.GetHighestNetFrameworkCompilePlatform().NotNull().TargetFrameworkId;
 
-              var properties = CSharpProjectPropertiesFactory.CreateCSharpProjectProperties(new[] { targetFrameworkId });
-              var project = solution.AddProjectFromLocation(properties, FileSystemPath.Parse(@"C:\XXX\testproj.csproj").ToVirtualFileSystemPath(), Guid.NewGuid());
+                  var properties = CSharpProjectPropertiesFactory.CreateCSharpProjectProperties(new[] { targetFrameworkId });
+                  var project = solution.AddProjectFromLocation(properties, FileSystemPath.Parse(@"C:\XXX\testproj.csproj").ToVirtualFileSystemPath(), Guid.NewGuid());
 
-              // The mscorlib reference gives the module the predefined types that the generator
-              // resolves against.
-              var projectToModuleReference = ProjectToAssemblyReference.CreateFromLocation(project,
-                  FileSystemPath.Parse("mscorlib").ToVirtualFileSystemPath(), null);
-              ((ProjectImpl)project).DoAddReference(projectToModuleReference);
+                  // The mscorlib reference gives the module the predefined types that the generator
+                  // resolves against.
+                  var projectToModuleReference = ProjectToAssemblyReference.CreateFromLocation(project,
+                      FileSystemPath.Parse("mscorlib").ToVirtualFileSystemPath(), null);
+                  ((ProjectImpl)project).DoAddReference(projectToModuleReference);
 
 
-              var cSharpOperatorsResolveCacheGenerator = new CSharpOperatorsResolveCacheGenerator(solution.PsiModules().GetPrimaryPsiModule(project,
-                  project.GetSingleTargetFrameworkId()).NotNull());
+                  var cSharpOperatorsResolveCacheGenerator = new CSharpOperatorsResolveCacheGenerator(solution.PsiModules().GetPrimaryPsiModule(project,
+                      project.GetSingleTargetFrameworkId()).NotNull());
 
-              cSharpOperatorsResolveCacheGenerator.GenerateFile(FileSystemPath.Parse(args[0]));
+                  cSharpOperatorsResolveCacheGenerator.GenerateFile(FileSystemPath.Parse(args[0]));
+              }
+              finally
+              {
+                  // Closing changes the project model too, so it also runs under the write lock, and
+                  // when generation throws.
+                  solutionManager.CloseSolution(solution);
+              }
           }
-
-          // The solution is closed only after the write lock is released.
-          solutionManager.CloseSolution(solution);
       }
   }
 }
