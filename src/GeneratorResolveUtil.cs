@@ -56,7 +56,7 @@ namespace OperatorsResolveCacheGenerator
       OperatorApplicableFilter filter = new OperatorApplicableFilter(name, operandTypes);
       var substitution = EmptySubstitution.INSTANCE;
       // Short-circuit operators are resolved without lifting.
-      var symbols = GetApplicableOperators(filter, signOperators, substitution, IsCondtionalLogicOperator(name));
+      var symbols = GetApplicableOperators(filter, signOperators, substitution, IsConditionalLogicOperator(name));
       // Zero candidates is unresolved and one is returned directly; only several candidates go
       // through the lifted and best-operator filters.
       if (symbols.Length == 0)
@@ -72,7 +72,7 @@ namespace OperatorsResolveCacheGenerator
       return resolveResult;
     }
 
-    private static bool IsCondtionalLogicOperator(string name)
+    private static bool IsConditionalLogicOperator(string name)
     {
       return name == "ShortCircuitAnd" || name == "ShortCircuitOr";
     }
