@@ -169,22 +169,22 @@ namespace OperatorsResolveCacheGenerator.CSharp
       IType constantDefaultType = constantType.GetDefaultType();
       result.AppendLine(BinaryHeader());
 
-      var method = myOperatorNamesRepresentation[operatorName];
-      foreach (var myType in myTypes)
+      var representation = myOperatorNamesRepresentation[operatorName];
+      foreach (var type in myTypes)
       {
         // When the other type equals the constant's default type, only the reversed pair is
         // written, so the (int, int) key appears once and is not duplicated.
-        if (!Equals(constantDefaultType, myType))
+        if (!Equals(constantDefaultType, type))
         {
           // The cast assumes the resolved element is a sign operator or null; an unresolved result
           // gives null and so writes EMPTY.
-          var signOperatorResolve = (ISignOperator)GeneratorResolveUtil.ResolveSimplePredefinedOperator(myModule, operatorName, constantType, myType).DeclaredElement;
-          result.AppendLine(GetOperatorText(GetBinaryKeyText(constantDefaultType, myType), GetBinaryResolveResultText(signOperatorResolve, method)));
+          var signOperatorResolve = (ISignOperator)GeneratorResolveUtil.ResolveSimplePredefinedOperator(myModule, operatorName, constantType, type).DeclaredElement;
+          result.AppendLine(GetOperatorText(GetBinaryKeyText(constantDefaultType, type), GetBinaryResolveResultText(signOperatorResolve, representation)));
         }
-        var signOperatorResolveInv = (ISignOperator) GeneratorResolveUtil.ResolveSimplePredefinedOperator(myModule, operatorName, myType, constantType).DeclaredElement;
-        result.AppendLine(GetOperatorText(GetBinaryKeyText(myType, constantDefaultType), GetBinaryResolveResultText(signOperatorResolveInv, method)));
+        var signOperatorResolveInv = (ISignOperator) GeneratorResolveUtil.ResolveSimplePredefinedOperator(myModule, operatorName, type, constantType).DeclaredElement;
+        result.AppendLine(GetOperatorText(GetBinaryKeyText(type, constantDefaultType), GetBinaryResolveResultText(signOperatorResolveInv, representation)));
       }
-      result.AppendLine(Tailer(cacheName, method));
+      result.AppendLine(Tailer(cacheName, representation));
 
       return result.ToString();
     }
