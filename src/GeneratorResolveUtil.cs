@@ -64,12 +64,10 @@ namespace OperatorsResolveCacheGenerator
       else if (symbols.Length == 1)
         return new ResolveResultWithInfo(ResolveResultFactory.CreateResolveResult(symbols[0].GetDeclaredElement(), symbols[0].GetSubstitution()), ResolveErrorType.OK);
 
-      var resolveResult = ResolveUtil.CreateSymbolTable(symbols.Select(c => new DeclaredElementInstance(c.GetDeclaredElement(), c.GetSubstitution())))
+      return ResolveUtil.CreateSymbolTable(symbols.Select(c => new DeclaredElementInstance(c.GetDeclaredElement(), c.GetSubstitution())))
         .Filter(name, LiftedOperatorsFilterOld.INSTANCE, 
         new BestOperatorFilterOld(module, new UniversalContext(module), operandTypes))
         .GetResolveResult(name);
-
-      return resolveResult;
     }
 
     private static bool IsConditionalLogicOperator(string name)

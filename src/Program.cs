@@ -35,7 +35,7 @@ namespace OperatorsResolveCacheGenerator
           SolutionElement solution;
           // Creating the solution and project and adding the reference all change the project
           // model, which needs the write lock. Generation also runs while it is held.
-          using (var cookie = WriteLockCookie.Create())
+          using (WriteLockCookie.Create())
           {
               solutionManager = Shell.Instance.GetComponent<SolutionManagerImpl>();
               solution = solutionManager.CreateSolution(SolutionLocation.CreateBySolutionFilePath(FileSystemPath.Parse(@"C:\XXX\test.sln").ToVirtualFileSystemPath()));
