@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.CompilerServices;
 
 namespace JetBrains.Annotations
 {
@@ -17,12 +18,12 @@ namespace JetBrains.Diagnostics
   public static class Assertion
   {
     /// <summary>
-    /// Throws, with the message where one is given, when the value is null.
+    /// Throws, with the checked expression's text as the message, when the value is null.
     /// </summary>
-    public static T NotNull<T>(this T value, string message = null) where T : class
+    public static T NotNull<T>(this T value, [CallerArgumentExpression("value")] string message = null) where T : class
     {
       if (value == null)
-        throw new InvalidOperationException(message ?? "Value is null");
+        throw new InvalidOperationException(message);
       return value;
     }
   }

@@ -23,9 +23,9 @@ namespace OperatorsResolveCacheGenerator.Internal.Actions
     public void Execute(IDataContext context, DelegateExecute nextExecute) {
       // NotNull throws, carrying the expression text as its message, when the context lacks a
       // solution or project.
-      var solution = context.GetData(ProjectModelDataConstants.SOLUTION).NotNull("context.GetData(ProjectModelDataConstants.SOLUTION)");
-      var project = context.GetData(ProjectModelDataConstants.PROJECT).NotNull("context.GetData(ProjectModelDataConstants.PROJECT)");
-      var cSharpOperatorsResolveCacheGenerator = new CSharpOperatorsResolveCacheGenerator(solution.PsiModules().GetPrimaryPsiModule(project, project.GetSingleTargetFrameworkId()).NotNull("solution.PsiModules().GetPrimaryPsiModule(project, project.GetSingleTargetFrameworkId())"));
+      var solution = context.GetData(ProjectModelDataConstants.SOLUTION).NotNull();
+      var project = context.GetData(ProjectModelDataConstants.PROJECT).NotNull();
+      var cSharpOperatorsResolveCacheGenerator = new CSharpOperatorsResolveCacheGenerator(solution.PsiModules().GetPrimaryPsiModule(project, project.GetSingleTargetFrameworkId()).NotNull());
 
       // The result goes to a temporary .txt file, and Process.Start opens it with the shell's
       // handler for that extension.
